@@ -20,6 +20,7 @@ namespace KNmAumGEBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmAumGEWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmAumGEWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownType(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmAumGEWCF/AS_GetParams", ReplyAction="http://kactus/IKNmAumGEWCF/AS_GetParamsResponse")]
