@@ -113,6 +113,8 @@ namespace AppServer
             finally
             {
                 cliente.Close();
+                lock (conexiones)
+                    conexiones.Remove(cliente);
             }
         }
 
