@@ -55,14 +55,9 @@ namespace KNmAumGEBD
                     return value;
             }
 
-            catch (TimeoutException)
+            catch (TimeoutException exce)
             {
-                InicializaServer();
-                var value = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (value == null)
-                    return DBNull.Value;
-                else
-                    return value;
+                throw new COMException(exce.GetType().FullName + Message);
             }
 
             catch (Exception ex)
@@ -561,15 +556,9 @@ namespace KNmAumGEBD
 
             }
 
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
-                InicializaServer();
-                object[] d = (object[])pDataIN;
-
-                object[] s;
-                int value = com.EjecutarSQL(d, out s, out pStError);
-                pDataOUT = s;
-                return value;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
 
             catch (Exception e)

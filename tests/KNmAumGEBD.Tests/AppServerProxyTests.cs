@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
+using System.Threading;
 using AppServer;
 using KNmAumGEBD;
 using Midas;
@@ -41,10 +44,10 @@ namespace KNmAumGEBD.Tests
             return appServer.AS_GetRecords(proveedor, cuantos, out registros, 0, null, ref parametros, ref owner);
         }
 
-        static string Salida(Action accion)
+        static string Salida(Action accion, StringWriter salida = null)
         {
             var anterior = Console.Out;
-            var salida = new StringWriter();
+            salida = salida ?? new StringWriter();
             Console.SetOut(salida);
             try
             {
@@ -55,6 +58,25 @@ namespace KNmAumGEBD.Tests
                 Console.SetOut(anterior);
             }
             return salida.ToString();
+        }
+
+        class Demora : StringWriter
+        {
+            public string Llamada;
+
+            public override void WriteLine(string value)
+            {
+                base.WriteLine(value);
+                if (value.StartsWith(Llamada))
+                    Thread.Sleep(2000);
+            }
+        }
+
+        void SinReenvioTrasTiempoAgotado(string llamada, Action accion)
+        {
+            proxy.ProgramLogin(new object[] { "juan", "clave" }, out datos, out error);
+            ((IContextChannel)typeof(AppServerProxy).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(proxy)).OperationTimeout = TimeSpan.FromSeconds(1);
+            Salida(() => Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(accion).Message), new Demora { Llamada = llamada });
         }
 
         [Fact]
@@ -101,6 +123,8 @@ namespace KNmAumGEBD.Tests
             Assert.Equal(DBNull.Value, Aplicar("Cargos", (object)new object[] { "Jefe" }));
             int registros;
             Assert.Equal(new object[] { new object[] { "Jefe" } }, Leer("Cargos", -1, new object[] { "p" }, out registros));
+
+            SinReenvioTrasTiempoAgotado("AS_ApplyUpdates(", () => Aplicar("Cargos", (object)new object[] { "Socio" }));
         }
 
         [Fact]
@@ -138,6 +162,7 @@ namespace KNmAumGEBD.Tests
             Assert.Equal(0, proxy.Progreso(entrada, out datos, out error));
             Assert.Equal(entrada, datos);
             Assert.Equal("", error);
+            SinReenvioTrasTiempoAgotado("EjecutarSQL(", () => proxy.EjecutarSQL(entrada, out datos, out error));
         }
 
         [Fact]
