@@ -11,7 +11,7 @@ namespace KNmAumGEBD
     [ComVisible(true)]
     public interface IAppServerProxy
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string servicio);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -280,12 +280,12 @@ namespace KNmAumGEBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_servicio;
 
         void InicializaServer()
         {            
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -646,11 +646,11 @@ namespace KNmAumGEBD
             }
         }      
 
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String servidor, String servicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            g_servidor = servidor;
+            g_servicio = servicio;
+            com = new ServiceWrapper<IAppServerService>(servidor, servicio).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
