@@ -573,9 +573,9 @@ namespace KNmAumGEBD
             {
                 object[] datIn = (object[])pDataIn;
                 object[] datOut;
-                int resto = com.Procesar(datIn, out datOut, out pStError);
+                int value = com.Procesar(datIn, out datOut, out pStError);
                 pDataOut = datOut;
-                return resto;
+                return value;
             }
 
             catch (FaultException ex)
