@@ -469,9 +469,7 @@ namespace KNmAumGEBD
         {
             try
             {
-                object[] v_pDataIN = (object[])pDataIN;
-                int value = com.GenerarRMT(v_pDataIN);
-                return value;
+                return com.GenerarRMT((object[])pDataIN);
             }
 
             catch (FaultException ex)
@@ -500,8 +498,7 @@ namespace KNmAumGEBD
         {
             try
             {
-                object[] v_pDataIN = (object[])pDataIN;
-                com.AsignaEmpresa(v_pDataIN);
+                com.AsignaEmpresa((object[])pDataIN);
             }
 
             catch (FaultException ex)
